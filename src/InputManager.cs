@@ -12,6 +12,20 @@ public partial class InputManager : MonoBehaviour
         public KeyCode key;
         public PlayerIdentifier player;
     }
+
+    [System.Serializable]
+    public struct PairKeyValue
+    {
+        public KeyCode key;
+        public Vector2 direction;
+    }
+
+    [System.Serializable]
+    public struct PlayerMovementInputCodes
+    {
+        public PlayerIdentifier player;
+        public List<PairKeyValue> InputKeyCode;
+    }
     
 
     //Access point for listeners, just add a delegate on onPlayerMovementListeners to add a [player index,movement vector] listener.
@@ -31,7 +45,13 @@ public partial class InputManager : MonoBehaviour
     [SerializeField]
     public List<PairKeyPlayer> playersFireCode;
 
+    [SerializeField]
+    public List<PlayerMovementInputCodes> playersMovementsCode;
+
     public bool useRemoteControl;
+
+    //Last direction of each phone player, by remote id
+    private Dictionary<int, Vector2> remoteDirections = new Dictionary<int, Vector2>();
 
     private void Awake()
     {
@@ -60,15 +80,26 @@ public partial class InputManager : MonoBehaviour
 
     private void SignalRemoteMove(int id, Vector2 direction)
     {
-        // Remote directions are passed through unnormalized.
-        OnPlayerMovementListeners((PlayerIdentifier)(id+1), direction);
+        // Remote directions are passed through unnormalized; Update moves the player with the last one.
+        remoteDirections[id] = direction;
     }
 
 
     private void Update()
     {
-        // Keyboard is ignored entirely while remote control is active.
-        if (useRemoteControl) return;
+        // Keyboard is ignored entirely while remote control is active; a phone's last direction moves
+        // its player every frame, as a held key does.
+        if (useRemoteControl)
+        {
+            foreach (KeyValuePair<int, Vector2> remote in remoteDirections)
+            {
+                if (remote.Value != Vector2.zero && OnPlayerMovementListeners != null)
+                {
+                    OnPlayerMovementListeners((PlayerIdentifier)(remote.Key + 1), remote.Value);
+                }
+            }
+            return;
+        }
 
         foreach (PlayerMovementInputCodes pair in playersMovementsCode)
         {

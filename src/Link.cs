@@ -9,6 +9,7 @@ public partial class Link : MonoBehaviour
     public Player StartPlayer { get; set; }
 
     private Player endPlayer;
+    private Vector2 endPos;
 
     private Transform startPlayerTransform;
     private Transform endPlayerTransform;

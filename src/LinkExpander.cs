@@ -12,6 +12,8 @@ partial class LinkExpander {
 
     private float brokeLength;
 
+    private List<Pair<Vector2, float>> points;
+
     /// <summary>
     /// Starts a link with exactly two points, start and end, each with zero as its stored angle; t1
     /// of each point is the position and t2 an angle used when pruning bends.

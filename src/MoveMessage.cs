@@ -3,6 +3,7 @@ using UnityEngine.Networking;
 
 public partial class MoveMessage : MessageBase
 {
+    public Vector2 Direction;
 
     public MoveMessage() {
         

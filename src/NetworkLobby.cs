@@ -31,6 +31,7 @@ public partial class NetworkLobby : NetworkManager {
     public Action<int, string> onConnect;
     public Action<int> onDisconnect;
     public Action<int> fireCallback;
+    public Action<int, Vector2> moveCallback;
 
     /*public player number*/
     public int pNumber;

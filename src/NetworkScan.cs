@@ -21,8 +21,11 @@ public partial class NetworkScan : NetworkManager
     public Text stateText;
 
     public UnityEngine.UI.InputField playerName;
+    //Where the discovery datagram goes
+    public string discoveryAddress = IPAddress.Broadcast.ToString();
     private bool inputEnabled = false;
     private string playerNameText;
+    private Vector2 prevDir;
 
     public NetworkScan()
     {
@@ -122,9 +125,9 @@ public partial class NetworkScan : NetworkManager
             // Set Up To Receive From Anyone
             IPEndPoint RemoteIpEndPoint = new IPEndPoint(IPAddress.Any, 0);
 
-            // Send To Broadcast Address On Port 60000
+            // Send To The Discovery Address (Broadcast By Default) On Port 60000
             udpClient.EnableBroadcast = true;
-            udpClient.Send(requestData, requestData.Length, new IPEndPoint(IPAddress.Broadcast, 60000));
+            udpClient.Send(requestData, requestData.Length, new IPEndPoint(IPAddress.Parse(discoveryAddress), 60000));
             // The timeout is set after the broadcast is sent; a reply that takes longer than five
             // seconds makes Receive throw and lands in the catch.
             udpClient.Client.ReceiveTimeout = 5000; // So We Don't Wait Forever If No Reply
