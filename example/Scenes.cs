@@ -118,7 +118,7 @@ public static class Scenes
         Link link = linkObject.AddComponent<Link>();
         link.linkReachEndTime = 0.5f;
         link.maxLinkLengthBeforeBreak = 8;
-        link.transmissionTime = 3;
+        link.transmissionTime = 4;
         link.linkFadeCompleteDistanceEqual = 0.2f;
         link.fadeOutTime = 0.5f;
         var gradient = new Gradient { alphaKeys = new[] { new GradientAlphaKey(1, 0), new GradientAlphaKey(1, 1) } };

@@ -71,9 +71,9 @@ partial class LinkExpander {
         // Only the first and last segments are checked, because only the endpoints move; inner
         // bend points stay fixed.
         ManageCouple(start, points[1].t1, oldStart, points[1].t1, 1);
-        // The last segment is checked from the end side, so a new corner goes in at Count - 2,
+        // The last segment is checked from the end side, so a new corner goes in at Count - 1,
         // just before the endpoint.
-        ManageCouple(end, points[points.Count - 2].t1, oldEnd, points[points.Count - 2].t1, points.Count - 2);
+        ManageCouple(end, points[points.Count - 2].t1, oldEnd, points[points.Count - 2].t1, points.Count - 1);
 
         // Runs after both inserts so that a bend added this frame can be dropped again at once if
         // the line has already swung past it.

@@ -38,7 +38,7 @@ namespace UnityEngine
             GameObject copy = Copy(source, parent, map, source.name + "(Clone)");
             foreach (Object o in map.Values)
             {
-                if (o is Component c) Remap(c, map);
+                if (o is Component c && !(o is Transform)) Remap(c, map);
             }
             PlayerLoop.AwakeRunning(copy);
             return (T)map[original];
@@ -46,6 +46,7 @@ namespace UnityEngine
 
         private static GameObject Copy(GameObject source, Transform parent, Dictionary<Object, Object> map, string name)
         {
+            List<Transform> children = source.transform.children.ToList();
             var copy = new GameObject(name) { tag = source.tag, layer = source.layer };
             copy.active = source.active;
             copy.transform.position = source.transform.position;
@@ -61,7 +62,7 @@ namespace UnityEngine
                 copy.components.Add(clone);
                 map[c] = clone;
             }
-            foreach (Transform child in source.transform.children.ToList())
+            foreach (Transform child in children)
             {
                 Copy(child.gameObject, copy.transform, map, child.name);
             }

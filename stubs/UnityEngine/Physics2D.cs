@@ -57,7 +57,7 @@ namespace UnityEngine
         private const float Epsilon = 1e-4f;
         private static HashSet<KeyValuePair<Collider2D, Collider2D>> contacts = new HashSet<KeyValuePair<Collider2D, Collider2D>>();
 
-        // Nearest first; a collider that holds the ray's origin is skipped; triggers are hit too.
+        // Nearest first; a collider that holds the ray's origin, on its edge too, is skipped; triggers are hit too.
         public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction, float distance, int layerMask = -1)
         {
             var hits = new List<RaycastHit2D>();
@@ -67,7 +67,7 @@ namespace UnityEngine
             {
                 if ((layerMask & (1 << c.gameObject.layer)) == 0) continue;
                 Vector2 min = c.bounds.min, max = c.bounds.max;
-                if (origin.x > min.x && origin.x < max.x && origin.y > min.y && origin.y < max.y) continue;
+                if (origin.x >= min.x - Epsilon && origin.x <= max.x + Epsilon && origin.y >= min.y - Epsilon && origin.y <= max.y + Epsilon) continue;
                 float enter = 0, exit = float.PositiveInfinity;
                 if (!Slab(origin.x, d.x, min.x, max.x, ref enter, ref exit) || !Slab(origin.y, d.y, min.y, max.y, ref enter, ref exit)) continue;
                 if (enter > exit + Epsilon || enter > distance + Epsilon) continue;
