@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 [RequireComponent(typeof(Rigidbody2D))]
@@ -86,9 +87,10 @@ public class Player : MonoBehaviour {
     }
 
     /// <summary>
-    /// The bonus is not taken out of the queue here; RemoveBonuses does that.
+    /// The bonus also leaves the queue, so an expired one is never handed on by RemoveBonuses.
     /// </summary>
     public void DequeueBonus(Bonus bonus) {
+        bonuses = new Queue<Bonus>(bonuses.Where(b => b != bonus));
         bonus.RevertEffect(this);
         bonus.collected = false;
         bonus.onBonusExpiredListeners -= DequeueBonus;
