@@ -141,6 +141,7 @@ public partial class NetworkLobby : NetworkManager {
         fireCallback = null;
         moveCallback = null;
         clientIds.Clear();
+        pNumber = 0;
     }
 
     private void StartAutodiscovery() {
