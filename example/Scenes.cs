@@ -99,7 +99,7 @@ public static class Scenes
         T bonus = go.AddComponent<T>();
         bonus.coveredSprite = new Sprite { name = "?" };
         bonus.revealedSprite = new Sprite { name = name };
-        bonus.bonusDuration = 3;
+        bonus.bonusDuration = 6;
         go.AddComponent<SpriteRenderer>().sprite = bonus.coveredSprite;
         return go.transform;
     }
