@@ -63,6 +63,14 @@ public class GameTests
         Assert.True(Vector2.Distance(expected, actual) < 0.01f, "expected " + expected + ", was " + actual);
     }
 
+    // The link is gone and P1 can fire again.
+    private static void AssertLinkGoneAndFiresAgain()
+    {
+        Assert.Empty(PlayerLoop.Running<Link>());
+        Run("frames 1 Space");
+        Assert.Single(PlayerLoop.Running<Link>());
+    }
+
     [Fact]
     public void KeyboardGameStartsFromTheMenu()
     {
@@ -116,9 +124,7 @@ public class GameTests
             if (PlayerLoop.Running<Link>().Count > 0) tip = Math.Min(tip, LinkLine().Last().x);
         }
         Assert.InRange(tip, 0, 0.5f);
-        Assert.Empty(PlayerLoop.Running<Link>());
-        Run("frames 1 Space");
-        Assert.Single(PlayerLoop.Running<Link>());
+        AssertLinkGoneAndFiresAgain();
     }
 
     [Fact]
@@ -140,9 +146,7 @@ public class GameTests
         Assert.Equal(2, shown.Count);
         Assert.All(shown, c => Assert.True(float.Parse(c.timeText.text) > 5));
         Run("frames 40");
-        Assert.Empty(PlayerLoop.Running<Link>());
-        Run("frames 1 Space");
-        Assert.Single(PlayerLoop.Running<Link>());
+        AssertLinkGoneAndFiresAgain();
     }
 
     [Fact]
@@ -175,8 +179,7 @@ public class GameTests
         Assert.InRange(Vector2.Distance(halves[0].Last(), halves[1].Last()), 0.01f, 1);
         Run("frames 40");
         Assert.Empty(PlayerLoop.Running<LineRenderer>());
-        Run("frames 1 Space");
-        Assert.Single(PlayerLoop.Running<Link>());
+        AssertLinkGoneAndFiresAgain();
     }
 
     [Theory]
@@ -213,9 +216,7 @@ public class GameTests
         p2.transform.position = new Vector2(-3, 2);
         Assert.True(p2.isImmune);
         Run("frames 1 A", "frames 1 Space", "frames 60");
-        Assert.Empty(PlayerLoop.Running<Link>());
-        Run("frames 1 Space");
-        Assert.Single(PlayerLoop.Running<Link>());
+        AssertLinkGoneAndFiresAgain();
     }
 
     [Fact]

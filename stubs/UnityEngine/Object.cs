@@ -127,8 +127,6 @@ namespace UnityEngine
         }
 
         public Transform transform { get { return (Transform)components[0]; } }
-        public GameObject gameObject { get { return this; } }
-        public bool activeSelf { get { return active; } }
 
         // An object runs only while it and all its parents are active.
         public bool activeInHierarchy
