@@ -48,6 +48,13 @@ public class GameTests
         Run("frames 1");
     }
 
+    // The player steps onto the bonus spawn point for one frame.
+    private static void Collect(Player player, float x, float y)
+    {
+        player.transform.position = new Vector2(x, y);
+        Run("frames 1");
+    }
+
     private static List<Vector2> Line(LineRenderer line)
     {
         return Enumerable.Range(0, line.positionCount).Select(i => (Vector2)line.GetPosition(i)).ToList();
@@ -132,10 +139,8 @@ public class GameTests
     {
         KeyboardGame("Speed");
         Player p1 = Player(PlayerIdentifier.P1), p2 = Player(PlayerIdentifier.P2);
-        p1.transform.position = new Vector2(0, 4);
-        Run("frames 1");
-        p1.transform.position = new Vector2(-6, 4);
-        Run("frames 1");
+        Collect(p1, 0, 4);
+        Collect(p1, -6, 4);
         Assert.Equal(12, p1.speed);
         p1.transform.position = new Vector2(3, 2);
         Run("frames 1 A", "frames 1 Space", "frames 270");
@@ -190,8 +195,7 @@ public class GameTests
     {
         KeyboardGame(bonus);
         Player p1 = Player(PlayerIdentifier.P1);
-        p1.transform.position = new Vector2(0, 4);
-        Run("frames 1");
+        Collect(p1, 0, 4);
         UIBonusContainer shown = PlayerLoop.Running<UIBonusContainer>().Single();
         Assert.Equal(bonus, shown.bonusImage.sprite.name);
         Assert.DoesNotContain(PlayerLoop.Running<Bonus>(), b => !b.collected && Position(b) == new Vector2(0, 4));
@@ -210,9 +214,8 @@ public class GameTests
     public void ImmunePlayerRefusesTheLink()
     {
         KeyboardGame("Immunity");
-        Player p1 = Player(PlayerIdentifier.P1), p2 = Player(PlayerIdentifier.P2);
-        p2.transform.position = new Vector2(0, 4);
-        Run("frames 1");
+        Player p2 = Player(PlayerIdentifier.P2);
+        Collect(p2, 0, 4);
         p2.transform.position = new Vector2(-3, 2);
         Assert.True(p2.isImmune);
         Run("frames 1 A", "frames 1 Space", "frames 60");
