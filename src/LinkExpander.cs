@@ -211,8 +211,10 @@ partial class LinkExpander {
             }
         }
 
-        // Same check from the end side, with the two vectors swapped so the angle is read in the
-        // same direction as when the bend was inserted from that side.
+        // Same check from the end side; a and c are swapped and so are the vectors, so the angle is
+        // read from start to end as in the first loop and a bend both loops reach gets one verdict.
+        // A bend inserted from this side stored its angle the other way round, so it is dropped only
+        // once the line has turned past straight.
         while(points.Count >= 3) {
             int count = points.Count;
             Vector2 a = points[count - 1].t1;
@@ -269,8 +271,8 @@ partial class LinkExpander {
                 int hitNumber = Physics2D.RaycastNonAlloc(posA, vec, hits, vec.magnitude, WALL_MASK);
 
                 // A corner counts only if a ray from each of posA, posB, wasPosA and wasPosB
-                // reaches it with its first wall hit within 0.2 units of it.
-                if(Vector2.Distance(hits[0].point, curr) > 0.2f) {
+                // reaches it with no wall hit, or with its first wall hit within 0.2 units of it.
+                if(hitNumber > 0 && Vector2.Distance(hits[0].point, curr) > 0.2f) {
                     continue;
                 }
 
@@ -278,7 +280,7 @@ partial class LinkExpander {
 
                 hitNumber = Physics2D.RaycastNonAlloc(posB, vec, hits, vec.magnitude, WALL_MASK);
 
-                if(Vector2.Distance(hits[0].point, curr) > 0.2f) {
+                if(hitNumber > 0 && Vector2.Distance(hits[0].point, curr) > 0.2f) {
                     continue;
                 }
 
@@ -286,7 +288,7 @@ partial class LinkExpander {
 
                 hitNumber = Physics2D.RaycastNonAlloc(wasPosA, vec, hits, vec.magnitude, WALL_MASK);
 
-                if(Vector2.Distance(hits[0].point, curr) > 0.2f) {
+                if(hitNumber > 0 && Vector2.Distance(hits[0].point, curr) > 0.2f) {
                     continue;
                 }
 
@@ -294,7 +296,7 @@ partial class LinkExpander {
 
                 hitNumber = Physics2D.RaycastNonAlloc(wasPosB, vec, hits, vec.magnitude, WALL_MASK);
 
-                if(Vector2.Distance(hits[0].point, curr) > 0.2f) {
+                if(hitNumber > 0 && Vector2.Distance(hits[0].point, curr) > 0.2f) {
                     continue;
                 }
 
