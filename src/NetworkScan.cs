@@ -43,6 +43,8 @@ public partial class NetworkScan : NetworkManager
 
 
         Debug.Log(v);
+        // Nothing is sent until DiscoverServerIP has started the client.
+        if (!inputEnabled) return;
         Vector2 dir = new Vector2(h, v);
         dir.Normalize();
         
