@@ -145,13 +145,14 @@ public partial class NetworkLobby : NetworkManager {
     }
 
     private void StartAutodiscovery() {
-        // Guards against a second loop while one is running; autodiscoveryServer is set only once
-        // the new thread runs.
+        // Guards against a second loop while one is running; the socket is bound here, before the
+        // new thread runs, and handed to it.
         if(autodiscoveryServer == null) {
             end = false;
+            autodiscoveryServer = new UdpClient(60000);
             Thread th = new Thread(AutodiscoveryLoop);
             th.IsBackground = true;
-            th.Start();
+            th.Start(autodiscoveryServer);
         }
     }
 
@@ -166,20 +167,21 @@ public partial class NetworkLobby : NetworkManager {
 
     /// <summary>
     /// Runs on a background thread; answers each datagram on UDP port 60000 with the host's
-    /// address, as UTF-8 text, on the network the sender shares.
+    /// address, as UTF-8 text, on the network the sender shares; it ends once its own socket is no
+    /// longer the current one, so a stop and restart never leaves two loops.
     /// </summary>
-    private void AutodiscoveryLoop() {
-        autodiscoveryServer = new UdpClient(60000);
+    private void AutodiscoveryLoop(object socket) {
+        UdpClient server = (UdpClient)socket;
 
-        while(!end) {
+        while(!end && server == autodiscoveryServer) {
             try {
                 IPEndPoint autodiscoveryClient = new IPEndPoint(IPAddress.Any, 0);
-                autodiscoveryServer.Receive(ref autodiscoveryClient);
+                server.Receive(ref autodiscoveryClient);
                 // If no local network matches, net is null and the error is dropped by the catch
                 // below.
                 Pair<IPAddress, IPAddress> net = Array.Find<Pair<IPAddress, IPAddress>>(ipAddresses, ips => autodiscoveryClient.Address.IsInSameSubnet(ips.t1, ips.t2));
                 byte[] strIp = Encoding.UTF8.GetBytes(net.t1.ToString());
-                autodiscoveryServer.Send(strIp, strIp.Length, autodiscoveryClient);
+                server.Send(strIp, strIp.Length, autodiscoveryClient);
             } catch(Exception) {
                 
             }
