@@ -68,7 +68,7 @@ public partial class Link : MonoBehaviour
     {
         Vector2 start = startPlayerTransform.position;
         // The tip moves from start toward endPos over linkReachEndTime.
-        Vector2 end = MathHalp.Cuberp(start, endPos, (timeCounter / linkReachEndTime));
+        Vector2 end = MathHalp.Squarerp(start, endPos, (timeCounter / linkReachEndTime));
         segments.UpdateLinear(start, end);
         linkDrawer.UpdateLine(start, end);
         // Reaching full length without a hit retracts the link.
@@ -120,10 +120,10 @@ public partial class Link : MonoBehaviour
     private void UpdateFailLinking()
     {
         // Retracts by running the extension curve backwards.
-        Vector2 endPos = MathHalp.Cuberp(startPlayerTransform.position, this.endPos, 1 - (timeCounter / linkReachEndTime));
-        linkDrawer.UpdateLine(startPlayerTransform.position, endPos);
+        Vector2 end = MathHalp.Squarerp(startPlayerTransform.position, endPos, 1 - (timeCounter / linkReachEndTime));
+        linkDrawer.UpdateLine(startPlayerTransform.position, end);
         // Once the tip is close enough to the player, the link is finished.
-        if (Vector2.Distance(endPos, startPlayerTransform.position) < linkFadeCompleteDistanceEqual)
+        if (Vector2.Distance(end, startPlayerTransform.position) < linkFadeCompleteDistanceEqual)
         {
             GameHandler.Instance.LinkExpired(StartPlayer);
             Destroy(gameObject);

@@ -3,10 +3,9 @@ using UnityEngine;
 static class MathHalp {
     
     /// <summary>
-    /// Despite its name this eases in with time squared, like Squarerp; e.g. time 0.5 gives a
-    /// quarter of the way.
+    /// Eases in with time squared; e.g. time 0.5 gives a quarter of the way.
     /// </summary>
-    public static Vector2 Cuberp(Vector2 start, Vector2 end, float time) {
+    public static Vector2 Squarerp(Vector2 start, Vector2 end, float time) {
         Vector2 diff = end - start;
         return start + (diff * (time*time));
     }
