@@ -3,34 +3,34 @@ using System.Net;
 
 public static class IPAddressExtensions {
 	public static IPAddress GetBroadcastAddress(this IPAddress address, IPAddress subnetMask) {
-        byte[] ipAdressBytes = address.GetAddressBytes();
+        byte[] ipAddressBytes = address.GetAddressBytes();
         byte[] subnetMaskBytes = subnetMask.GetAddressBytes();
 
         // Both inputs must be of one family, for example both IPv4 with four bytes each.
-        if (ipAdressBytes.Length != subnetMaskBytes.Length) {
+        if (ipAddressBytes.Length != subnetMaskBytes.Length) {
             throw new ArgumentException("Lengths of IP address and subnet mask do not match.");
         }
 
-        byte[] broadcastAddress = new byte[ipAdressBytes.Length];
+        byte[] broadcastAddress = new byte[ipAddressBytes.Length];
         for (int i = 0; i < broadcastAddress.Length; i++) {
-          broadcastAddress[i] = (byte)(ipAdressBytes[i] | (subnetMaskBytes[i] ^ 255));
+          broadcastAddress[i] = (byte)(ipAddressBytes[i] | (subnetMaskBytes[i] ^ 255));
         }
         return new IPAddress(broadcastAddress);
 	}
 
 	public static IPAddress GetNetworkAddress(this IPAddress address, IPAddress subnetMask) {
-        byte[] ipAdressBytes = address.GetAddressBytes();
+        byte[] ipAddressBytes = address.GetAddressBytes();
         byte[] subnetMaskBytes = subnetMask.GetAddressBytes();
 
-        if (ipAdressBytes.Length != subnetMaskBytes.Length) {
+        if (ipAddressBytes.Length != subnetMaskBytes.Length) {
             throw new ArgumentException("Lengths of IP address and subnet mask do not match.");
         }
 
-        byte[] broadcastAddress = new byte[ipAdressBytes.Length];
-        for (int i = 0; i < broadcastAddress.Length; i++) {
-          broadcastAddress[i] = (byte)(ipAdressBytes[i] & (subnetMaskBytes[i]));
+        byte[] networkAddress = new byte[ipAddressBytes.Length];
+        for (int i = 0; i < networkAddress.Length; i++) {
+          networkAddress[i] = (byte)(ipAddressBytes[i] & (subnetMaskBytes[i]));
         }
-        return new IPAddress(broadcastAddress);
+        return new IPAddress(networkAddress);
     }
 
     /// <summary>

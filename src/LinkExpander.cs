@@ -88,7 +88,7 @@ partial class LinkExpander {
     /// brokeLength * 0.25.
     /// </summary>
     public List<Vector2> UpdateMiddleBroken(Vector2 start, float totalTime, float currTime, float pointNear) {
-        float lngth = MathHalp.Squarerp(0,brokeLength, 1-(currTime/totalTime));
+        float length = MathHalp.Squarerp(0,brokeLength, 1-(currTime/totalTime));
         points[0].t1 = start;
 
         int pointCount = points.Count;
@@ -99,17 +99,17 @@ partial class LinkExpander {
             // reached.
             for(int i = 0; i < points.Count - 1; i++) {
                 Vector2 vec = points[i].t1 - points[i+1].t1;
-                float mgn = vec.magnitude;
-                acc += mgn;
+                float magnitude = vec.magnitude;
+                acc += magnitude;
 
-                if(acc >= lngth) {
+                if(acc >= length) {
                     // Everything after the segment that holds the cut is dropped.
                     points.RemoveRange(i+2, points.Count - (i+2));
 
-                    // The share of this segment that goes past the allowed length; e.g. mgn 4, acc
-                    // 10, lngth 7 gives 0.75, so the end moves three quarters of the way back
+                    // The share of this segment that goes past the allowed length; e.g. magnitude 4,
+                    // acc 10, length 7 gives 0.75, so the end moves three quarters of the way back
                     // toward points[i].
-                    float ratio = (acc - lngth)/mgn;
+                    float ratio = (acc - length)/magnitude;
 
                     points[i+1].t1 += vec * ratio;
 
@@ -145,15 +145,15 @@ partial class LinkExpander {
         float lengthInfluenced = 0;
         for(int i = 0; i < points.Count - 1; i++) {
             Vector2 vec = points[i+1].t1 - points[i].t1;
-            float mgn = vec.magnitude;
-            lengthInfluenced += mgn;
+            float magnitude = vec.magnitude;
+            lengthInfluenced += magnitude;
             
             if(lengthInfluenced >= myLength/2) {
                 float half = myLength/2;
 
-                // Where the midpoint falls inside this segment; e.g. mgn 4, lengthInfluenced 10,
-                // half 7 gives 0.25.
-                float ratio = (mgn - (lengthInfluenced - half))/mgn;
+                // Where the midpoint falls inside this segment; e.g. magnitude 4, lengthInfluenced
+                // 10, half 7 gives 0.25.
+                float ratio = (magnitude - (lengthInfluenced - half))/magnitude;
 
                 Vector2 pos = points[i].t1 + vec*ratio;
                 // Two equal points are inserted at the cut so that each half ends on its own copy
@@ -202,9 +202,9 @@ partial class LinkExpander {
             Vector2 c = points[2].t1;
             Vector2 va = a-b;
             Vector2 vc = c-b;
-            float sgn = Quaternion.FromToRotation(va, vc).eulerAngles.z;
-            Debug.Log(sgn);
-            if(sgn < points[1].t2) {
+            float angle = Quaternion.FromToRotation(va, vc).eulerAngles.z;
+            Debug.Log(angle);
+            if(angle < points[1].t2) {
                 points.RemoveAt(1);
             } else {
                 break;
@@ -222,9 +222,9 @@ partial class LinkExpander {
             Vector2 c = points[count - 3].t1;
             Vector2 va = c-b;
             Vector2 vc = a-b;
-            float sgn = Quaternion.FromToRotation(va, vc).eulerAngles.z;
-            Debug.Log(sgn);
-            if(sgn < points[count - 2].t2) {
+            float angle = Quaternion.FromToRotation(va, vc).eulerAngles.z;
+            Debug.Log(angle);
+            if(angle < points[count - 2].t2) {
                 points.RemoveAt(count - 2);
             } else {
                 break;
