@@ -59,10 +59,10 @@ public partial class NetworkLobby : NetworkManager {
 
     public override void OnServerConnect(NetworkConnection conn) {
         base.OnServerConnect(conn);
-        // Discovery stops once four clients are connected, in line with maxConnections.
+        // Discovery stops once maxConnections clients are connected.
         lock(clientIds) {
             clientIds.Add(new Pair<int, string>(conn.connectionId, null));
-            if(clientIds.Count == 4) {
+            if(clientIds.Count == maxConnections) {
                 StopAutodiscovery();
             }
         }
