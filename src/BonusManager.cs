@@ -61,7 +61,7 @@ public class BonusManager : MonoBehaviour
                 int idx = Random.Range(0, bonusesList.Count); //Pick random bonus
                 Transform newBonus = bonusesList[idx];
                 // Prefabs without a Bonus component are destroyed by nobody and yield null.
-                Bonus bonus = Instantiate(newBonus, bonusesParent).GetComponent(typeof(Bonus)) as Bonus;
+                Bonus bonus = Instantiate(newBonus, bonusesParent).GetComponent<Bonus>();
                 if (bonus != null)
                 {
                     bonus.transform.position = position;

@@ -86,7 +86,7 @@ public class GameHandler : MonoBehaviour
         Debug.Log("Link fired by player" + player);
 
         //Instantiate new Link near the player at the correct position
-        var link = Instantiate(linkPrefab, playersByIdentifier[player].transform.parent).GetComponent(typeof(Link)) as Link;
+        var link = Instantiate(linkPrefab, playersByIdentifier[player].transform.parent).GetComponent<Link>();
         // StartPlayer must be set before the link's Start runs, which reads its transform.
         link.StartPlayer = playersByIdentifier[player];
         link.transform.position = startPosition;
@@ -103,7 +103,7 @@ public class GameHandler : MonoBehaviour
     {
         if (collidedObject.tag == "bonus")
         {
-            Bonus bonus = collidedObject.GetComponent(typeof(Bonus)) as Bonus;
+            Bonus bonus = collidedObject.GetComponent<Bonus>();
             // A bonus-tagged object without a Bonus component is ignored entirely.
             if (bonus == null) return;
 

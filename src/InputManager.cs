@@ -61,7 +61,7 @@ public partial class InputManager : MonoBehaviour
             Instance = this;
         }
         // A nonzero lobby player count means input comes from the network, not the keyboard.
-        useRemoteControl = NetworkLobby.Instance.pNumber == 0 ? false : true;
+        useRemoteControl = NetworkLobby.Instance.pNumber != 0;
 
         if (useRemoteControl)
         {

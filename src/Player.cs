@@ -104,10 +104,7 @@ public class Player : MonoBehaviour {
     /// another player can be given them with AddBonuses.
     /// </summary>
     public Bonus[] RemoveBonuses() {
-        int l = bonuses.Count;
-
-        int size = l;
-        size = Mathf.Clamp(size, 0, MAX_BONUSES);
+        int size = Mathf.Clamp(bonuses.Count, 0, MAX_BONUSES);
         Bonus[] ret = new Bonus[size];
         for(int i = 0; i < size; i++) {
             Bonus b = bonuses.Dequeue();

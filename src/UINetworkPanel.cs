@@ -56,10 +56,8 @@ public class UINetworkPanel : MonoBehaviour {
 
     void SignalPlayerConnect(int id, string name) {
         Debug.Log("pconnect");
-        TextMeshPro tf = textPlayersReady;
-        string newS = tf.text;
         // Each line reads "P<id>_<name>"; SignalPlayerDisconnect looks for that prefix.
-        tf.text = (newS + "P" + id + "_" + name + System.Environment.NewLine);
+        textPlayersReady.text += "P" + id + "_" + name + System.Environment.NewLine;
         playerConnected++;
     }
 
@@ -72,7 +70,6 @@ public class UINetworkPanel : MonoBehaviour {
 
         // Numbers shift down by one after a removal, as the lobby's index list does.
         for(int i = id; i < playerConnected; i++) {
-            startIndex = tfText.IndexOf("P"+i+"_");
             tfText = tfText.Replace("P"+i+"_", "P"+(i-1)+"_");
         }
 

@@ -144,8 +144,6 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() { return components.OfType<T>().FirstOrDefault(); }
-
-        public Component GetComponent(Type type) { return components.FirstOrDefault(type.IsInstanceOfType); }
     }
 
     public class Component : Object
@@ -156,7 +154,6 @@ namespace UnityEngine
         public override string name { get { return gameObject.name; } set { gameObject.name = value; } }
 
         public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
-        public Component GetComponent(Type type) { return gameObject.GetComponent(type); }
 
         internal virtual Component Clone() { return (Component)MemberwiseClone(); }
         internal virtual void OnRemoved() { destroyed = true; }
